@@ -9,6 +9,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO.Compression;
 using System.Collections.Generic;
+using System.Configuration;
+using System.Diagnostics;
 using AssetsTools.NET;
 using AssetsTools.NET.Extra;
 
@@ -16,6 +18,11 @@ namespace Calypso_Setup
 {
     public partial class Form1 : Form
     {
+        public Form1()
+        {
+            InitializeComponent();
+        }
+
         // steam button
         private void steamButton_Click(object sender, EventArgs e)
         {
@@ -776,6 +783,69 @@ namespace Calypso_Setup
 
             // Call the downloader
             Downloader2(fileURLs, exeName, totalFileSize, directoryMapping, false, true);
+        }
+
+        // downloads the patch files into the game folder the user picks
+        private async void Downloader2(string[] fileURLs, string exeName, int totalFileSize, List<(string originalDirectory, string replacementDirectory)> directoryMapping, bool launchGame, bool checkExe)
+        {
+            // Ask for the game folder
+            var dialog = new CommonOpenFileDialog();
+            dialog.IsFolderPicker = true;
+            if (dialog.ShowDialog() != CommonFileDialogResult.Ok)
+            {
+                return;
+            }
+            string gameFolder = dialog.FileName;
+
+            // Check that the game's exe is there
+            if (checkExe && !File.Exists(Path.Combine(gameFolder, exeName)))
+            {
+                MessageBox.Show(exeName + " was not found in " + gameFolder + ".", "Error");
+                return;
+            }
+
+            progressBar1.Maximum = totalFileSize;
+            progressBar1.Value = 0;
+            string downloadUrl = ConfigurationManager.AppSettings["DownloadUrl"];
+
+            using (var client = new HttpClient())
+            {
+                foreach (string fileURL in fileURLs)
+                {
+                    // Map the entry to its place in the game folder
+                    string relativePath = fileURL;
+                    foreach (var (originalDirectory, replacementDirectory) in directoryMapping)
+                    {
+                        if (originalDirectory != "")
+                        {
+                            relativePath = relativePath.Replace(originalDirectory, replacementDirectory);
+                        }
+                    }
+                    string targetPath = Path.Combine(gameFolder, relativePath);
+
+                    // Download the file and write it over any file there
+                    try
+                    {
+                        byte[] data = await client.GetByteArrayAsync(downloadUrl + fileURL.Replace("//", "/"));
+                        Directory.CreateDirectory(Path.GetDirectoryName(targetPath));
+                        File.WriteAllBytes(targetPath, data);
+                        progressBar1.Value = Math.Min(progressBar1.Maximum, progressBar1.Value + data.Length);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("Failed to download " + fileURL + ": " + ex.Message, "Error");
+                        return;
+                    }
+                }
+            }
+
+            MessageBox.Show("The installation is complete.", "Done");
+
+            // Start the game, if asked
+            if (launchGame)
+            {
+                Process.Start(new ProcessStartInfo(Path.Combine(gameFolder, exeName)) { WorkingDirectory = gameFolder });
+            }
         }
     }
 }
